@@ -98,6 +98,7 @@ namespace UnInstallMsi
                             unRepleyArray.Add(spName);
                             //将被依赖的补丁输出到ue卸载日志中
                             WriteLog("无法卸载 " + spName + " 因为" + relySp + "依赖该补丁！");
+                            continue;
                         }
                     }
                     string UninstallString = "";

@@ -15,7 +15,7 @@
 #include <time.h>
 #include <unistd.h>
 
-static int ui_level = 5;
+static int ui_level = 3; /* INSTALLUILEVEL_BASIC，安装程序默认的界面级别 */
 static char log_path[4096] = "";
 
 /* 写一行日志，行首像 Windows Installer 那样带进程号和时间 */

@@ -46,11 +46,11 @@ namespace System.ServiceProcess
         /// </summary>
         private static string FileOf(string serviceName)
         {
-            foreach (string name in Names())
+            foreach (string file in Directory.GetFiles(Folder))
             {
-                if (string.Equals(name, serviceName, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(Path.GetFileName(file), serviceName, StringComparison.OrdinalIgnoreCase))
                 {
-                    return Path.Combine(Folder, name);
+                    return file;
                 }
             }
             throw new InvalidOperationException("Service " + serviceName + " was not found on computer '.'.");

@@ -45,7 +45,8 @@ namespace U8Tools.Tests
             }
             Machine.Seed(MiniRas, "u8uninstallcheck", "1");
             Machine.Seed(OdbcIni + "RasMySql");
-            Machine.Seed(OdbcIni + "ODBC Data Sources");
+            Machine.Seed(OdbcIni + "ODBC Data Sources", "RasMySql", "MySQL ODBC 5.1 Driver");
+            Machine.Seed(OdbcIni + "ODBC Data Sources", "OtherDsn", "SQL Server");
 
             Machine.RunU8CleanTool();
 
@@ -65,7 +66,16 @@ namespace U8Tools.Tests
 
             Assert.False(Machine.Exists(MiniRas));
             Assert.False(Machine.Exists(OdbcIni + "RasMySql"));
-            Assert.False(Machine.Exists(OdbcIni + "ODBC Data Sources"));
+            // 只从数据源列表中去掉 RasMySql，其他的数据源还在
+            Assert.Null(Machine.Value(OdbcIni + "ODBC Data Sources", "RasMySql"));
+            Assert.Equal("SQL Server", Machine.Value(OdbcIni + "ODBC Data Sources", "OtherDsn"));
+
+            // 没有 RasMySql 数据源项时也去掉列表中的 RasMySql
+            Machine.Seed(MiniRas, "u8uninstallcheck", "0");
+            Machine.Seed(OdbcIni + "ODBC Data Sources", "RasMySql", "MySQL ODBC 5.1 Driver");
+            Machine.RunU8CleanTool();
+            Assert.Null(Machine.Value(OdbcIni + "ODBC Data Sources", "RasMySql"));
+            Machine.Remove(OdbcIni + "ODBC Data Sources");
             foreach (string key in otherKeys)
             {
                 Machine.Remove(key);
@@ -108,7 +118,8 @@ namespace U8Tools.Tests
             // 像 README 说的那样把 Setx.exe 放到系统文件夹
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Setx.exe"),
                 Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\Setx.exe", true);
-            string installDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            // 安装目录中有空格，像 Program Files 下的目录
+            string installDir = Path.Combine(Path.GetTempPath(), "Program Files " + Path.GetRandomFileName());
 
             Machine.RunU8CleanTool();
             Assert.Null(Machine.Value(environment, "JAVA_HOME"));
@@ -119,8 +130,7 @@ namespace U8Tools.Tests
 
             Directory.CreateDirectory(installDir);
             Machine.RunU8CleanTool();
-            // Mono 传参数时去掉了反斜杠：InstallDIR\JDK\jdk1.6.0_26 到 Setx 时是 InstallDIRJDKjdk1.6.0_26
-            Assert.Equal(installDir + "JDKjdk1.6.0_26", Machine.Value(environment, "JAVA_HOME"));
+            Assert.Equal(installDir + @"\JDK\jdk1.6.0_26", Machine.Value(environment, "JAVA_HOME"));
             Machine.Remove(pdm);
             Directory.Delete(installDir);
         }

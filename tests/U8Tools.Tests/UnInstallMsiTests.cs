@@ -61,8 +61,17 @@ namespace U8Tools.Tests
             Assert.True(Directory.Exists(Path.Combine(installPath, "UFUNINSTALL")));
 
             Environment.SetEnvironmentVariable("MSI_FILES_IN_USE", null);
+            Environment.SetEnvironmentVariable("MSI_REMOVAL_FAILS", "{P7}");
             SeedPatch("KB-U8V13-5-20200501-5", "P5", "2020-05-01 10:00:00");
+            SeedPatch("KB-U8V13-7-20200701-7", "P7", "2020-07-01 10:00:00");
             Assert.False(new UnInstallMsi.UnInstallMsi().UnInstallPatchMsiS("/nonexistent"));
+            Environment.SetEnvironmentVariable("MSI_REMOVAL_FAILS", null);
+            // 卸载失败的补丁留在注册表中，下次再卸载
+            Assert.True(Machine.Exists(SpInfo + "KB-U8V13-7-20200701-7"));
+            Assert.False(Machine.Exists(SpInfo + "KB-U8V13-5-20200501-5"));
+            log = File.ReadAllText(UnInstallLog);
+            Assert.Contains("补丁卸载失败，错误码：1603", log);
+            Assert.DoesNotContain("KB-U8V13-7-20200701-7被成功卸载", log, StringComparison.OrdinalIgnoreCase);
             Directory.Delete(installPath, true);
         }
 

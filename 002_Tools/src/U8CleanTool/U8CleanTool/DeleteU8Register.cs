@@ -323,7 +323,7 @@ namespace UFIDA.U8.U8CleanTool
                     	registerkey_Ras_x64_b.DeleteSubKey("MiniRas");
                     	System.Console.WriteLine("删除注册表项："+registerkey_Ras_x64_b.Name.ToString()+"\\MiniRas");
                     	DeleteRegisterGivePath("SOFTWARE\\Wow6432Node\\ODBC\\ODBC.INI","RasMySql");
-                        DeleteRegisterGivePath("SOFTWARE\\Wow6432Node\\ODBC\\ODBC.INI","ODBC Data Sources");
+                        DeleteRegisterValueGivePath("SOFTWARE\\Wow6432Node\\ODBC\\ODBC.INI\\ODBC Data Sources","RasMySql");
                     }
                 }
             }
@@ -339,7 +339,7 @@ namespace UFIDA.U8.U8CleanTool
                     	registerkey_Ras_x86_b.DeleteSubKey("MiniRas");
                     	System.Console.WriteLine("删除注册表项："+registerkey_Ras_x86_b.Name.ToString()+"\\MiniRas");
                     	DeleteRegisterGivePath("SOFTWARE\\ODBC\\ODBC.INI","RasMySql");
-                        DeleteRegisterGivePath("SOFTWARE\\ODBC\\ODBC.INI","ODBC Data Sources");
+                        DeleteRegisterValueGivePath("SOFTWARE\\ODBC\\ODBC.INI\\ODBC Data Sources","RasMySql");
                     }
                 }
             }
@@ -349,10 +349,22 @@ namespace UFIDA.U8.U8CleanTool
         public void DeleteRegisterGivePath(string registerkey,string subkey)
         {
             RegistryKey registerkeyOdbc = Registry.LocalMachine.OpenSubKey(registerkey, true);
-            if(registerkeyOdbc != null)
+            if(registerkeyOdbc != null && registerkeyOdbc.OpenSubKey(subkey) != null)
             {
                 registerkeyOdbc.DeleteSubKey(subkey);
                 System.Console.WriteLine("删除注册表项："+registerkeyOdbc.Name.ToString()+"\\"+subkey);
+            }
+        }
+        /// <summary>
+        /// 只删除注册表项中的一个值（如 ODBC Data Sources 中的一个数据源），不动其他的值
+        /// </summary>
+        public void DeleteRegisterValueGivePath(string registerkey,string valuename)
+        {
+            RegistryKey registerkeyOdbc = Registry.LocalMachine.OpenSubKey(registerkey, true);
+            if(registerkeyOdbc != null && registerkeyOdbc.GetValue(valuename) != null)
+            {
+                registerkeyOdbc.DeleteValue(valuename);
+                System.Console.WriteLine("删除注册表值："+registerkeyOdbc.Name.ToString()+"\\"+valuename);
             }
         }
         public void DeleteInternetExplorer()

@@ -43,7 +43,7 @@ namespace UFIDA.U8.U8CleanTool
                         if (File.Exists(start.FileName))
                         {
                              start.WindowStyle = ProcessWindowStyle.Minimized;
-                             start.Arguments = " /M JAVA_HOME " + jdkvalue + @"\JDK\jdk1.6.0_26";
+                             start.Arguments = " /M JAVA_HOME \"" + jdkvalue + @"\JDK\jdk1.6.0_26" + "\"";
                              start.UseShellExecute = true;
                              Process.Start(start).WaitForExit();
                         }

@@ -43,7 +43,7 @@ namespace UnInstallMsi
         [DllImport("Msi.dll")]
         public static extern int MsiSetInternalUI(Int32 n,IntPtr str);
         [DllImport("Msi.dll")]
-        public static extern int MsiEnableLog(bool msiset,string logfile,string m_null);
+        public static extern int MsiEnableLog(int logmode,string logfile,int logattributes);
        /// <summary>
         ///  卸载补丁
        /// </summary>
@@ -107,14 +107,17 @@ namespace UnInstallMsi
                         //如果返回的卸载字符串不为“{}”，也就说能在注册表中找到补丁的卸载信息
                         if (UninstallString != "{}")
                         {
-                            UnInstallMsiExec(UninstallString);
+                            bool uninstalled = UnInstallMsiExec(UninstallString);
                             //验证补丁是否被卸载
-                            if (GetUninstallInfo(spName, out UninstallString))
+                            if (uninstalled && GetUninstallInfo(spName, out UninstallString))
                             {
                                 WriteLog("补丁" + spName + "被成功卸载！");
                             }
-                            //删除卸载成功的补丁的注册表信息；
-                            DeleteMSIFlag(spName);
+                            //删除卸载成功的补丁的注册表信息；卸载失败时保留，以便下次再卸载
+                            if (uninstalled)
+                            {
+                                DeleteMSIFlag(spName);
+                            }
                         }
                         else
                         {
@@ -151,9 +154,9 @@ namespace UnInstallMsi
                     if (GetUninstallInfo(spName, out UninstallString))
                     {
                         //如果能在注册表中找到补丁的卸载信息
-                        UnInstallMsiExec(UninstallString);
+                        bool uninstalled = UnInstallMsiExec(UninstallString);
                         //验证补丁是否被卸载
-                        if (GetUninstallInfo(spName, out UninstallString))
+                        if (uninstalled && GetUninstallInfo(spName, out UninstallString))
                         {
                             WriteLog("补丁" + spName + "被成功卸载！");
                         }
@@ -171,7 +174,8 @@ namespace UnInstallMsi
         /// 调用Msi.dll来真正的执行补丁包的卸载
         /// </summary>
         /// <param name="UninstallString"></param>
-        private void UnInstallMsiExec(string UninstallString)
+        /// <returns>补丁是否被卸载（或者已经不在机器上）</returns>
+        private bool UnInstallMsiExec(string UninstallString)
         {
             try
             {
@@ -188,18 +192,27 @@ namespace UnInstallMsi
                 WriteLog("卸载命令：" + m_appname + m_parameters);
                 WriteLog("开始卸载：");
                 string str = "REBOOT=ReallySuppress ARPSYSTEMCOMPONENT=1 CADEPEND=0 CAREMOVE=\"ALL\"   CACOMPAREDATE=\"Y\" ";
-                MsiEnableLog(true, logFile, "");
-                MsiConfigureProductEx(UninstallString, 0, 2, str);
+                //与命令行的 /L*v 相同：全部信息加上详细信息（INSTALLLOGMODE_VERBOSE），覆盖原来的日志
+                MsiEnableLog(0x1FDF, logFile, 0);
+                int result = MsiConfigureProductEx(UninstallString, 0, 2, str);
                 DeleteISDFlag();
                 UnInstallMsiZap(UninstallString);
                 if (NeedReboot(logFile))
                 {
                     isreboot = true;
                 }
+                //0：成功；3010：成功，需要重启；1605：机器上没有这个产品
+                if (result != 0 && result != 3010 && result != 1605)
+                {
+                    WriteLog("补丁卸载失败，错误码：" + result);
+                    return false;
+                }
+                return true;
             }
             catch (Exception e)
             {
                 WriteLog("执行MSI包卸载的过程中出现问题：" + e.Message.ToString());
+                return false;
             }
         }
         /// <summary>

@@ -13,9 +13,7 @@ namespace UnInstallMsi
     {
         public void Add64RegisterIn64system()
         {
-            UnInstallMsi un = new UnInstallMsi();
-            RegistryKey key = null;
-            key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Cryptography\OID\EncodingType 0\CertDllCreateCertificateChainEngine\Config", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Cryptography\OID\EncodingType 0\CertDllCreateCertificateChainEngine\Config", RegistryKeyPermissionCheck.ReadWriteSubTree);
             key.SetValue("ChainUrlRetrievalTimeoutMilliseconds", 512);
             key.SetValue("ChainRevAccumulativeUrlRetrievalTimeoutMilliseconds", 1280);
         }
@@ -179,7 +177,6 @@ namespace UnInstallMsi
         {
             try
             {
-                Process p = new Process();
                 string m_appname = "msiexec.exe";
                 string logFile = Path.GetTempPath() + @"\ufSpUnInstallLog.log";
                 string m_parameters = " /x " +
@@ -211,7 +208,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                WriteLog("执行MSI包卸载的过程中出现问题：" + e.Message.ToString());
+                WriteLog("执行MSI包卸载的过程中出现问题：" + e.Message);
                 return false;
             }
         }
@@ -262,7 +259,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                WriteLog("执行MSI包卸载的过程中出现问题：" + e.Message.ToString());
+                WriteLog("执行MSI包卸载的过程中出现问题：" + e.Message);
             }
         }
         /// <summary>
@@ -364,14 +361,13 @@ namespace UnInstallMsi
                 MyItem[] array=new MyItem[Count];
                 for (int x=0; x<Count; x++)
                 {
-                    MyItem x1 = new MyItem("0","0");
-                    array[x] = x1;                    
+                    array[x] = new MyItem("0","0");
                 }
                 //遍历已经安装的补丁包
                 foreach (string spName1 in spsName)
                 {
                     //去掉补丁名两端的空白
-                    string spName=spName1.ToString().Trim();
+                    string spName=spName1.Trim();
                     //获取该补丁的安装时间
                     string STime = GetSetupTimeBySpName(spName);
                     //将补丁名和补丁安装时间定义成一个自定义对象
@@ -409,7 +405,7 @@ namespace UnInstallMsi
         private bool GetUninstallInfo(string spName, out string UninstallString)
         {
             RegistryKey machine = Registry.LocalMachine;
-            RegistryKey machineUser = null; ;
+            RegistryKey machineUser = null;
             if (Detect3264() == "64")
             {
                 machineUser = machine.OpenSubKey(@"SOFTWARE\Wow6432Node\Selsaro\WF\V8.700\SPINFO");
@@ -610,21 +606,21 @@ namespace UnInstallMsi
             ArrayList spNames = new ArrayList();
             try
             {
-                string rr = "";
+                string spInfoRegTable = "";
                 if (Detect3264() == "64")
                 {
-                    rr = @"SOFTWARE\Wow6432Node\Selsaro\WF\V8.700\SPINFO";
+                    spInfoRegTable = @"SOFTWARE\Wow6432Node\Selsaro\WF\V8.700\SPINFO";
                 }
                 else
                 {
-                    rr = "SOFTWARE\\\\Selsaro\\WF\\V8.700\\SPINFO";
+                    spInfoRegTable = @"SOFTWARE\Selsaro\WF\V8.700\SPINFO";
                 }
-                RegistryKey a = Registry.LocalMachine.OpenSubKey(rr, true);
-                WriteLog("读取的注册表的位置是：-->" + a.Name.ToString());
+                RegistryKey spInfoKey = Registry.LocalMachine.OpenSubKey(spInfoRegTable, true);
+                WriteLog("读取的注册表的位置是：-->" + spInfoKey.Name);
                 //为了能够支持升级前模式下安装的补丁的卸载，为此要去掉补丁中包含“U8ERP”
-                foreach (string KeyName in a.GetSubKeyNames())
+                foreach (string KeyName in spInfoKey.GetSubKeyNames())
                 {
-                    if (!KeyName.ToUpper().ToString().StartsWith("U8ERP-") )
+                    if (!KeyName.ToUpper().StartsWith("U8ERP-") )
                     {
                         spNames.Add(KeyName);
                     }
@@ -714,12 +710,12 @@ namespace UnInstallMsi
             ObjectQuery query = new ObjectQuery("select AddressWidth from Win32_Processor");
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
             ManagementObjectCollection queryCollection = searcher.Get();
-            string m_str = null;
+            string addressWidth = null;
             foreach (ManagementObject m in queryCollection)
             {
-                m_str = m["AddressWidth"].ToString();
+                addressWidth = m["AddressWidth"].ToString();
             }
-            return m_str;
+            return addressWidth;
         }
         //特定行数，长度
         private int maxlength = 9999;
@@ -747,8 +743,7 @@ namespace UnInstallMsi
                 //取得文件名
                 String errorName = "UnInstall.Log";
                 fileName = fileName + "\\" + errorName;
-                String strMegLog;
-                strMegLog = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + megLog;
+                String strMegLog = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + megLog;
                 if (File.Exists(fileName))
                 {
                     StreamWriter fsw = File.AppendText(fileName);
@@ -875,7 +870,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                uninstall.WriteLog("启动服务出现错误，服务名称："+ServiceName+e.Message.ToString());
+                uninstall.WriteLog("启动服务出现错误，服务名称："+ServiceName+e.Message);
             }
         }
         /// <summary>
@@ -932,7 +927,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                uninstall.WriteLog("使用服务管理工具启动服务出现错误：" + ServiceName + "         " + e.Message.ToString());
+                uninstall.WriteLog("使用服务管理工具启动服务出现错误：" + ServiceName + "         " + e.Message);
             }
         }
         /// <summary> 
@@ -956,7 +951,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                uninstall.WriteLog("停服务出现问题：" + ServiceName + e.Message.ToString());
+                uninstall.WriteLog("停服务出现问题：" + ServiceName + e.Message);
             }
         }
         /// <summary> 
@@ -972,7 +967,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                uninstall.WriteLog("使用服务管理工具停止服务出现错误：" + ServiceName + "         " + e.Message.ToString());
+                uninstall.WriteLog("使用服务管理工具停止服务出现错误：" + ServiceName + "         " + e.Message);
             }
         }
         /// <summary>
@@ -1015,7 +1010,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                uninstall.WriteLog("使用服务管理工具停止所有服务出现错误：         " + e.Message.ToString());
+                uninstall.WriteLog("使用服务管理工具停止所有服务出现错误：         " + e.Message);
             }
 
         }

@@ -73,7 +73,7 @@ namespace UFIDA.U8.U8CleanTool
             }
         }
 
-        public void DeteteU8MSIRegister()
+        public void DeleteU8MSIRegister()
         {
             string regMsiU8soft_x86 = "SoftWare\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
             string regMsiU8soft_x64 = "SoftWare\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall";

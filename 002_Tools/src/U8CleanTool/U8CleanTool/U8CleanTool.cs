@@ -37,7 +37,7 @@ namespace UFIDA.U8.U8CleanTool
             dr.DeleteU8SetupRegister();
             dr.DeleteInternetExplorer();
             dr.DeleteEventlog();
-            dr.DeteteU8MSIRegister();
+            dr.DeleteU8MSIRegister();
             dr.DeleteRasRegister();
       
 

@@ -40,7 +40,7 @@ namespace UFIDA.U8.U8CleanTool
                             DeleteService("RasWebService");   
                         }
                     }
-                    catch(Exception keyex)
+                    catch (Exception)
                     {
                         
                     }
@@ -70,7 +70,7 @@ namespace UFIDA.U8.U8CleanTool
                             DeleteService("RasWebService");
                         }
                     }
-                    catch (Exception keyex)
+                    catch (Exception)
                     {
                         
                     }
@@ -185,10 +185,9 @@ namespace UFIDA.U8.U8CleanTool
             Console.WriteLine("服务是否存在 :" + serviceName);
             try
             {
-                string name = serviceName;
                 foreach (var service in ServiceController.GetServices())
                 {
-                    if (service.ServiceName.ToLower() == name.ToLower())
+                    if (service.ServiceName.ToLower() == serviceName.ToLower())
                     {
                         return true;
                     }

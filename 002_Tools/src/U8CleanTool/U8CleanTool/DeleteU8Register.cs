@@ -321,7 +321,7 @@ namespace UFIDA.U8.U8CleanTool
                     {
                     	RegistryKey registerkey_Ras_x64_b = Registry.LocalMachine.OpenSubKey(regRas_x64_b, true);
                     	registerkey_Ras_x64_b.DeleteSubKey("MiniRas");
-                    	System.Console.WriteLine("删除注册表项："+registerkey_Ras_x64_b.Name.ToString()+"\\MiniRas");
+                    	System.Console.WriteLine("删除注册表项："+registerkey_Ras_x64_b.Name+"\\MiniRas");
                     	DeleteRegisterGivePath("SOFTWARE\\Wow6432Node\\ODBC\\ODBC.INI","RasMySql");
                         DeleteRegisterValueGivePath("SOFTWARE\\Wow6432Node\\ODBC\\ODBC.INI\\ODBC Data Sources","RasMySql");
                     }
@@ -337,7 +337,7 @@ namespace UFIDA.U8.U8CleanTool
                     {
                     	RegistryKey registerkey_Ras_x86_b = Registry.LocalMachine.OpenSubKey(regRas_x86_b, true);
                     	registerkey_Ras_x86_b.DeleteSubKey("MiniRas");
-                    	System.Console.WriteLine("删除注册表项："+registerkey_Ras_x86_b.Name.ToString()+"\\MiniRas");
+                    	System.Console.WriteLine("删除注册表项："+registerkey_Ras_x86_b.Name+"\\MiniRas");
                     	DeleteRegisterGivePath("SOFTWARE\\ODBC\\ODBC.INI","RasMySql");
                         DeleteRegisterValueGivePath("SOFTWARE\\ODBC\\ODBC.INI\\ODBC Data Sources","RasMySql");
                     }
@@ -352,7 +352,7 @@ namespace UFIDA.U8.U8CleanTool
             if(registerkeyOdbc != null && registerkeyOdbc.OpenSubKey(subkey) != null)
             {
                 registerkeyOdbc.DeleteSubKey(subkey);
-                System.Console.WriteLine("删除注册表项："+registerkeyOdbc.Name.ToString()+"\\"+subkey);
+                System.Console.WriteLine("删除注册表项："+registerkeyOdbc.Name+"\\"+subkey);
             }
         }
         /// <summary>
@@ -364,7 +364,7 @@ namespace UFIDA.U8.U8CleanTool
             if(registerkeyOdbc != null && registerkeyOdbc.GetValue(valuename) != null)
             {
                 registerkeyOdbc.DeleteValue(valuename);
-                System.Console.WriteLine("删除注册表值："+registerkeyOdbc.Name.ToString()+"\\"+valuename);
+                System.Console.WriteLine("删除注册表值："+registerkeyOdbc.Name+"\\"+valuename);
             }
         }
         public void DeleteInternetExplorer()
@@ -384,10 +384,10 @@ namespace UFIDA.U8.U8CleanTool
         public void DeleteregisterByString(string regkey, string subkey)
         {
             RegistryKey registerkey = Registry.LocalMachine.OpenSubKey(regkey, true);
-            if (!(registerkey == null? true: registerkey.OpenSubKey(subkey) == null))
+            if (registerkey != null && registerkey.OpenSubKey(subkey) != null)
             {
                 registerkey.DeleteSubKeyTree(subkey);
-                System.Console.WriteLine("删除注册表项："+registerkey.Name.ToString()+"\\"+subkey);
+                System.Console.WriteLine("删除注册表项："+registerkey.Name+"\\"+subkey);
             }
 
         }

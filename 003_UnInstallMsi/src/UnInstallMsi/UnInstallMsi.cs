@@ -54,13 +54,13 @@ namespace UnInstallMsi
                 m_supportdir = supportdir;
                 CreateUfUninstallPath();
                 ArrayList unArray = new ArrayList();
-                ArrayList unRepleyArray = new ArrayList();
+                ArrayList unRelyArray = new ArrayList();
                 //根据安装时间的倒序，将补丁发生了形成卸载队列
                 unArray = MakeUninstallListold();
-                UnInstallNoRepleyMsi(unArray, out unRepleyArray);
-                if (unRepleyArray.Count > 0)
+                UnInstallNoRelyMsi(unArray, out unRelyArray);
+                if (unRelyArray.Count > 0)
                 {
-                    UnInstallByRepleyMsi(unRepleyArray);
+                    UnInstallByRelyMsi(unRelyArray);
                 }
             }
             catch (Exception e)
@@ -73,12 +73,12 @@ namespace UnInstallMsi
         /// 卸载那些没有被依赖的补丁
         /// </summary>
         /// <param name="unArray"></param>
-        /// <param name="unRepleyArray"></param>
-        private void UnInstallNoRepleyMsi(ArrayList unArray, out ArrayList unRepleyArray)
+        /// <param name="unRelyArray"></param>
+        private void UnInstallNoRelyMsi(ArrayList unArray, out ArrayList unRelyArray)
         {
             try
             {
-                unRepleyArray = new ArrayList();
+                unRelyArray = new ArrayList();
                 for (int i = 0; i < unArray.Count; i++)
                 {
                     //获取补丁的名称
@@ -93,7 +93,7 @@ namespace UnInstallMsi
                         {
                             //如果该补丁被其他安装的补丁所依赖，那么将该补丁保存在一个数组中，
                             //以便在所有的补丁卸载完毕以后，单独的卸载被依赖的补丁
-                            unRepleyArray.Add(spName);
+                            unRelyArray.Add(spName);
                             //将被依赖的补丁输出到ue卸载日志中
                             WriteLog("无法卸载 " + spName + " 因为" + relySp + "依赖该补丁！");
                             continue;
@@ -127,22 +127,22 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                unRepleyArray = null;
+                unRelyArray = null;
                 WriteLog("卸载补丁过程中出现问题：" + e.Message);
             }
         }
         /// <summary>
         /// 卸载那些被依赖的补丁
         /// </summary>
-        /// <param name="unRepleyArray"></param>
-        private void UnInstallByRepleyMsi(ArrayList unRepleyArray)
+        /// <param name="unRelyArray"></param>
+        private void UnInstallByRelyMsi(ArrayList unRelyArray)
         {
             try
             {
-                for (int i = 0; i < unRepleyArray.Count; i++)
+                for (int i = 0; i < unRelyArray.Count; i++)
                 {
                     //获取补丁的名称
-                    string spName = unRepleyArray[i].ToString().Trim();
+                    string spName = unRelyArray[i].ToString().Trim();
                     string Msg = "";
                     if (VarifySpName(spName, out Msg))
                     {
@@ -163,7 +163,7 @@ namespace UnInstallMsi
             }
             catch (Exception e)
             {
-                unRepleyArray = null;
+                unRelyArray = null;
                 WriteLog("卸载被依赖补丁过程中出现问题：" + e.Message);
             }
 
